@@ -177,7 +177,7 @@ namespace CustomerPortal.Appointment
             // The template and the parameters are formatted together. A literal brace added to
             // parameters would break the format call.
             string url = string.Format(_urlCreateAppointment + parameters, _treatments.QueryString(), _availability.DateTime);
-            bool response = await ConnectionWrapper.PostData(this, url);
+            bool response = await ConnectionWrapper.PostData(this, url, null, true);
             //-- POST FORM VALUE --//
 
             //-- DISPLAY --//

@@ -38,11 +38,9 @@ namespace CustomerPortal.Models
         public int height { get; set; }
     }
 
-    /// <summary>
-    /// Empty, so any location fields in the JSON are dropped on deserializing.
-    /// </summary>
     public class Location
     {
+        public string name { get; set; }
     }
 
     public class Comments
@@ -108,10 +106,7 @@ namespace CustomerPortal.Models
         public bool has_audio { get; set; }
         public Image image { get; set; }
         public List<object> tags { get; set; }
-        /// <summary>
-        /// Typed as object because the caption can be null or an object.
-        /// </summary>
-        public object caption { get; set; }
+        public Caption caption { get; set; }
         public string link { get; set; }
         public string filter { get; set; }
         public string type { get; set; }

@@ -12,7 +12,6 @@ using Plugin.CurrentActivity;
 using CustomerPortal.Shared;
 using CustomerPortal;
 using CustomerPortal.Mobile;
-using CustomerPortal.Mobile.Models.CustomerPortal;
 
 namespace CustomerPortal.Droid
 {
@@ -60,7 +59,7 @@ namespace CustomerPortal.Droid
                     if(amplifier.menu.Count > 0)
                     parentPage.CurrentItem = amplifier.menu[0];
                 }
-                else if (parentPage.CurrentPage.Parent.Title == "Account")
+                else if ((parentPage.CurrentPage.Parent as Xamarin.Forms.BaseShellItem)?.Title == "Account")
                 {
                     // Subscribes before switching items so the redirect check runs after the
                     // Account page's navigation to the first Shell item finishes.

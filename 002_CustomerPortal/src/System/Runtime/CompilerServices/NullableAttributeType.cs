@@ -14,6 +14,8 @@ namespace System.Runtime.CompilerServices
         Inherited = false)]
     internal sealed partial class NullableAttribute : global::System.Attribute
     {
+        public readonly byte[]? NullableFlags;
+
         /// <summary>Initializes the attribute with a single non-nullability value.</summary>
         public NullableAttribute(byte e)
         {
@@ -41,6 +43,8 @@ namespace System.Runtime.CompilerServices
         Inherited = false)]
     internal sealed partial class NullableContextAttribute : global::System.Attribute
     {
+        public readonly byte Flag;
+
         /// <summary>Initializes the attribute with the specified non-nullability value.</summary>
         public NullableContextAttribute(byte e)
         {
