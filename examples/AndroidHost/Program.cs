@@ -1,11 +1,14 @@
-// The start: does the phone's part and no more. Android creates the app's application class and
-// MainActivity and calls OnCreate; then standard input drives the screen (type "help").
+// The start: does the phone's part and no more. It starts the SalonApi stand-in, creates the app's
+// application class and MainActivity as Android would and calls OnCreate; then standard input drives
+// the screen (type "help"). "--dark" starts the phone in dark mode.
 using System;
 using System.Linq;
 using CustomerPortal.Droid;
 using CustomerPortal.Mobile;
 using DeviceStandIn;
 
+SalonApi.Server.Sent = Console.WriteLine;
+SalonApi.Server.Start();
 Phone.Output = Console.WriteLine;
 Phone.DarkMode = args.Contains("--dark");
 new Amplifier();
