@@ -21,6 +21,8 @@ namespace SalonApi
         /// <summary>SMS and e-mail that the service sent, as "to: text".</summary>
         public static List<string> Outbox { get; } = new List<string>();
         public static Action<string> Sent { get; set; } = _ => { };
+        /// <summary>Off while the service is down for maintenance: every call to it gets 503.</summary>
+        public static bool Available { get; set; } = true;
 
         static readonly Dictionary<string, (string Telephone, string Code)> Codes = new Dictionary<string, (string, string)>();
         static readonly Random Random = new Random();
@@ -63,6 +65,7 @@ namespace SalonApi
                 if (path.Length == 3 && path[2] == "media")
                     return query["access_token"] == Text(Data, "InstagramToken") ? Json(Data["Instagram"]) : (400, "Invalid OAuth access token");
 
+                if (!Available) return (503, "Service Unavailable");
                 var expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(Text(Data, "Authentication")));
                 if (authorization != expected) return (400, "Authorization has been denied for this request.");
                 if (path.Length == 2 && path[0] == "zipcode" && path[1] == "FetchAddress")
@@ -72,65 +75,76 @@ namespace SalonApi
                 }
                 var tokens = Items("Branches").Select(b => Text(b, "Token")).Append(Text(Data, "Token"));
                 if (path.Length != 3 || !tokens.Contains(path[1])) return (400, "Unknown license.");
-                var token = path[1];
-                var post = body.Length > 0 ? JsonNode.Parse(body) : null;
-                switch (path[0] + "/" + path[2])
+                try
                 {
-                    case "customer/Login":
-                        var login = Items("Customers").FirstOrDefault(c => string.Equals(Text(c, "Email"), Text(post, "UserName"), StringComparison.OrdinalIgnoreCase) && Text(c, "Password") == Text(post, "Password"));
-                        return login == null ? (204, null) : Json(Public(login));
-                    case "customer/Search":
-                        return Found(Items("Customers").Where(c => string.Equals(Text(c, "Email"), query["email"], StringComparison.OrdinalIgnoreCase)).Select(Public));
-                    case "customer/ResetPassword":
-                        var reset = Customer(Text(post, "CustomerId"));
-                        if (reset == null) return Result("Unknown customer.");
-                        Send(Text(reset, "Email"), "Klik op de link in deze e-mail om een nieuw wachtwoord in te stellen.");
-                        return Result(null);
-                    case "customer/Create":
-                        return Create((JsonObject)post["customer"]);
-                    case "customer/FetchCountries":
-                        return Json(Data["Countries"]);
-                    case "customer/FetchCardInformation":
-                        var card = Customer(query["idCustomer"])?["CardInformation"];
-                        return card == null ? (204, null) : Json(card.DeepClone());
-                    case "customer/FetchFamilyMembers":
-                        return Found(Items("Customers").Where(c => Text(c, "FamilyOf") == query["idCustomer"]).Select(Public));
-                    case "shortmessage/RequestValidationCode":
-                        var guid = Guid.NewGuid().ToString();
-                        Codes[guid] = (query["telephone"], Random.Next(100000, 1000000).ToString());
-                        Send(query["telephone"], $"Uw verificatiecode is {Codes[guid].Code}");
-                        return Json(JsonValue.Create(guid));
-                    case "shortmessage/RequestValidationCodeRetry":
-                        if (!Codes.TryGetValue(query["guid"] ?? "", out var sent)) return (204, null);
-                        Send(sent.Telephone, $"Uw verificatiecode is {sent.Code}");
-                        return Json(JsonValue.Create(true));
-                    case "shortmessage/IsCodeValid":
-                        return (200, (Codes.TryGetValue(query["guid"] ?? "", out var check) && check.Code == query["validationCode"]) ? "true" : "false");
-                    case "appointment/FetchSettings":
-                        return Json(Data["Settings"]);
-                    case "appointment/FetchBranches":
-                        return Json(Data["Branches"]);
-                    case "appointment/FetchTreatments":
-                        return Json(Data["Treatments"]);
-                    case "appointment/FetchEmployees":
-                        var last = Text(Customer(query["idCustomer"]), "LastEmployee");
-                        return Found(Items("Employees").Select(e => new JsonObject
-                        {
-                            ["Id"] = Text(e, "Id"), ["FirstName"] = Text(e, "FirstName"), ["Remark"] = Text(e, "Remark"), ["Sequence"] = e["Sequence"].DeepClone(),
-                            ["PictureUrl"] = Text(e, "PictureUrl"), ["DateFurloughUntill"] = Text(e, "DateFurloughUntill"), ["DidLastVisit"] = Text(e, "Id") == last
-                        }));
-                    case "appointment/FetchAvailabilitiesMonth":
-                        var month = new DateTime(int.Parse(query["year"]), int.Parse(query["month"]), 1);
-                        return Found(Enumerable.Range(0, DateTime.DaysInMonth(month.Year, month.Month)).Select(d => month.AddDays(d))
-                            .Select(day => Availability(day, Slots(day, Minutes(query)), query["idEmployee"], Minutes(query), true)).Where(a => a != null));
-                    case "appointment/FetchAvailabilitiesDay":
-                        var date = FromIso(query["date"]).Date;
-                        return Found(Slots(date, Minutes(query)).GroupBy(s => s.Start).Select(g => Availability(g.Key, g, query["idEmployee"], Minutes(query), false)));
-                    case "appointment/CreateAppointment":
-                        return Book(query, token);
+                    return Route(path, query, body.Length > 0 ? JsonNode.Parse(body) : null);
                 }
-                return (404, null);
+                catch (Exception exception)
+                {
+                    return (500, exception.Message);
+                }
             }
+        }
+
+        static (int, string) Route(string[] path, System.Collections.Specialized.NameValueCollection query, JsonNode post)
+        {
+            var token = path[1];
+            switch (path[0] + "/" + path[2])
+            {
+                case "customer/Login":
+                    var login = Items("Customers").FirstOrDefault(c => string.Equals(Text(c, "Email"), Text(post, "UserName"), StringComparison.OrdinalIgnoreCase) && Text(c, "Password") == Text(post, "Password"));
+                    return login == null ? (204, null) : Json(Public(login));
+                case "customer/Search":
+                    return Found(Items("Customers").Where(c => string.Equals(Text(c, "Email"), query["email"], StringComparison.OrdinalIgnoreCase)).Select(Public));
+                case "customer/ResetPassword":
+                    var reset = Customer(Text(post, "CustomerId"));
+                    if (reset == null) return Result("Unknown customer.");
+                    Send(Text(reset, "Email"), "Klik op de link in deze e-mail om een nieuw wachtwoord in te stellen.");
+                    return Result(null);
+                case "customer/Create":
+                    return Create((JsonObject)post["customer"]);
+                case "customer/FetchCountries":
+                    return Json(Data["Countries"]);
+                case "customer/FetchCardInformation":
+                    var card = Customer(query["idCustomer"])?["CardInformation"];
+                    return card == null ? (204, null) : Json(card.DeepClone());
+                case "customer/FetchFamilyMembers":
+                    return Found(Items("Customers").Where(c => Text(c, "FamilyOf") == query["idCustomer"]).Select(Public));
+                case "shortmessage/RequestValidationCode":
+                    var guid = Guid.NewGuid().ToString();
+                    Codes[guid] = (query["telephone"], Random.Next(100000, 1000000).ToString());
+                    Send(query["telephone"], $"Uw verificatiecode is {Codes[guid].Code}");
+                    return Json(JsonValue.Create(guid));
+                case "shortmessage/RequestValidationCodeRetry":
+                    if (!Codes.TryGetValue(query["guid"] ?? "", out var sent)) return (204, null);
+                    Send(sent.Telephone, $"Uw verificatiecode is {sent.Code}");
+                    return Json(JsonValue.Create(true));
+                case "shortmessage/IsCodeValid":
+                    return (200, (Codes.TryGetValue(query["guid"] ?? "", out var check) && check.Code == query["validationCode"]) ? "true" : "false");
+                case "appointment/FetchSettings":
+                    return Json(Data["Settings"]);
+                case "appointment/FetchBranches":
+                    return Json(Data["Branches"]);
+                case "appointment/FetchTreatments":
+                    return Json(Data["Treatments"]);
+                case "appointment/FetchEmployees":
+                    var last = Text(Customer(query["idCustomer"]), "LastEmployee");
+                    return Found(Items("Employees").Select(e => new JsonObject
+                    {
+                        ["Id"] = Text(e, "Id"), ["FirstName"] = Text(e, "FirstName"), ["Remark"] = Text(e, "Remark"), ["Sequence"] = e["Sequence"].DeepClone(),
+                        ["PictureUrl"] = Text(e, "PictureUrl"), ["DateFurloughUntill"] = Text(e, "DateFurloughUntill"), ["DidLastVisit"] = Text(e, "Id") == last
+                    }));
+                case "appointment/FetchAvailabilitiesMonth":
+                    var month = new DateTime(int.Parse(query["year"]), int.Parse(query["month"]), 1);
+                    return Found(Enumerable.Range(0, DateTime.DaysInMonth(month.Year, month.Month)).Select(d => month.AddDays(d))
+                        .Select(day => Availability(day, Slots(day, Minutes(query)), query["idEmployee"], Minutes(query), true)).Where(a => a != null));
+                case "appointment/FetchAvailabilitiesDay":
+                    var date = FromIso(query["date"]).Date;
+                    return Found(Slots(date, Minutes(query)).GroupBy(s => s.Start).Select(g => Availability(g.Key, g, query["idEmployee"], Minutes(query), false)));
+                case "appointment/CreateAppointment":
+                    return Book(query, token);
+            }
+            return (404, null);
         }
 
         static JsonObject Customer(string id) => Items("Customers").FirstOrDefault(c => Text(c, "Id") == id);
