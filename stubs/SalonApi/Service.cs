@@ -102,7 +102,7 @@ namespace SalonApi
                     Send(Text(reset, "Email"), "Klik op de link in deze e-mail om een nieuw wachtwoord in te stellen.");
                     return Result(null);
                 case "customer/Create":
-                    return Create((JsonObject)post["customer"]);
+                    return Create((JsonObject)post["customer"].DeepClone());
                 case "customer/FetchCountries":
                     return Json(Data["Countries"]);
                 case "customer/FetchCardInformation":
