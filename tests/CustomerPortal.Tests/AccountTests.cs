@@ -22,7 +22,7 @@ namespace CustomerPortal.Tests
 
             Screen.Clear("entryEmail");
             Start.SignIn("jan@example.nl", "fout");
-            Assert.Contains("ALERT Ongeldig: Onjuist e-mail adres of wachtwoord.", Start.Alerts);
+            Start.Shown("ALERT Ongeldig: Onjuist e-mail adres of wachtwoord.");
             Assert.Contains("(Forgot my password)", Screen.Show());
 
             Screen.Clear("entryPassword");
@@ -43,12 +43,12 @@ namespace CustomerPortal.Tests
             Screen.Tap("Appointment");
             Screen.Type("entryEmail", "jan@");
             Screen.Tap("Forgot my password");
-            Assert.Contains("ALERT Invalid: Email Sorry, the email address is unknown.", Start.Alerts);
+            Start.Shown("ALERT Invalid: Email Sorry, the email address is unknown.");
 
             Screen.Clear("entryEmail");
             Screen.Type("entryEmail", "nobody@example.nl");
             Screen.Tap("Forgot my password");
-            Assert.Contains("ALERT Succeeded: requested", Start.Alerts);
+            Start.Shown("ALERT Succeeded: requested");
             Assert.Empty(SalonApi.Server.Outbox);
 
             Screen.Clear("entryEmail");
@@ -101,12 +101,12 @@ namespace CustomerPortal.Tests
             Screen.Type("entryFirstName", "Piet");
             Screen.Pick("pickerGender", "Mister");
             Screen.Tap("buttonRegister");
-            Assert.Contains("ALERT Terms and conditions: You must agree", Start.Alerts);
+            Start.Shown("ALERT Terms and conditions: You must agree");
 
             Screen.Toggle("switchDisclaimerAndPrivacy");
             Screen.Type("entryTelephone", "1234");
             Screen.Tap("buttonRegister");
-            Assert.Contains("ALERT There are something wrong, see the red warning below", Start.Alerts);
+            Start.Shown("ALERT There are something wrong, see the red warning below");
             Assert.Contains("(Mobilephone) The {0} must contain at least {1} characters. 11", Screen.Show());
 
             Screen.Type("entryTelephone", "5678");
@@ -114,7 +114,7 @@ namespace CustomerPortal.Tests
             Assert.Contains("https://www.salon.example/privacy", Phone.Opened);
             Screen.Tap("buttonRegister");
 
-            Assert.Contains("ALERT Fill in the form to register as a Customer", Start.Alerts);
+            Start.Shown("ALERT Fill in the form to register as a Customer");
             var piet = SalonApi.Server.Data["Customers"].AsArray().Last();
             Assert.Equal("piet@example.nl", (string)piet["Email"]);
             Assert.Equal("van den", (string)piet["MiddleName"]);
@@ -139,12 +139,12 @@ namespace CustomerPortal.Tests
             Screen.Type("entryTelephone", "12345678");
             Screen.Toggle("switchDisclaimerAndPrivacy");
             Screen.Tap("buttonRegister");
-            Assert.Contains("see the red warning below.: Sorry, but we don’t know your zipcode", Start.Alerts);
+            Start.Shown("see the red warning below.: Sorry, but we don’t know your zipcode");
 
             Screen.Type("entryZipCode", "3572BA");
             Screen.Type("entryHouseNumber", "3");
             Screen.Tap("buttonRegister");
-            Assert.Contains("your zipcode is reversed for a customer allready known", Start.Alerts);
+            Start.Shown("your zipcode is reversed for a customer allready known");
         }
 
         [Fact]

@@ -19,6 +19,14 @@ namespace CustomerPortal.Tests
     /// </summary>
     static class Start
     {
+        /// <summary>The texts the tests compare are those of the invariant culture.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Culture()
+        {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
+        }
+
         public const string Jan = "c0000000-0000-0000-0000-000000000001";
         public const string Emma = "c0000000-0000-0000-0000-000000000002";
 
@@ -74,6 +82,8 @@ namespace CustomerPortal.Tests
 
         public static string Alerts => string.Join("\n", Phone.Messages);
 
+        public static void Shown(string message) => Assert.True(Alerts.Contains(message), $"Not shown: {message}\n{Alerts}\n{Screen.Show()}");
+
         /// <summary>The next such weekday a week or more from today, as the date page writes it.</summary>
         public static string Day(DayOfWeek day)
         {
@@ -98,5 +108,12 @@ namespace CustomerPortal.Tests
         }
 
         public static void Setting(string name, bool value) => SalonApi.Server.Data["Settings"][name] = value;
+
+        public static System.Collections.Generic.List<string> RequestsSince(int count)
+        {
+            lock (SalonApi.Server.Data) return SalonApi.Server.Requests.Skip(count).ToList();
+        }
+
+        public static System.Collections.Generic.List<string> Rows => Screen.Show().Split('\n').Where(l => l.StartsWith("- ")).Select(l => l.TrimEnd()).ToList();
     }
 }

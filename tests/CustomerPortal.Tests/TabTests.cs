@@ -72,7 +72,7 @@ namespace CustomerPortal.Tests
             {
                 Screen.Tap("Home");
                 Screen.Tap("Instagram");
-                Assert.Contains("ALERT Verbindingsfout", Start.Alerts);
+                Start.Shown("ALERT Verbindingsfout");
             }
             finally
             {

@@ -374,7 +374,9 @@ namespace CustomerPortal.Appointment
             var treatment = FindTreatment(new Guid(treatmentId));
             if (treatment == null) return;
 
-            _context.IsSelected = IsTreatmentSelected(treatment);
+            // Only a box that became checked applies the rule; a box that the rule itself unchecked
+            // would otherwise clear its category again, the new choice included.
+            _context.IsSelected = IsTreatmentSelected(e.Value ? treatment : null);
         }
 
         private void SelectTreatment_Tapped(object sender, EventArgs e)
