@@ -59,10 +59,16 @@ namespace CustomerPortal.Tests
         }
 
         [Fact]
-        public void J10_ContinueWithoutAccountOpensTheHairstylePageWithoutACustomer()
+        public void J10_ContinueWithoutAccountDropsTheCustomerAndOpensTheHairstylePage()
         {
             Start.NewPhone();
+            Start.SignIn("jan@example.nl", "geheim123");
+            Screen.Tap("Jan de Vries");
+            Start.Choose("Knippen heren", "Bas", System.DayOfWeek.Friday, "10:00");
+            Screen.Tap("buttonConfirmAppointment");
             Screen.Tap("Appointment");
+            Assert.NotNull(App.Customer);
+
             Screen.Tap("Don’t have a customercard?");
 
             Assert.Contains("(For men)", Screen.Show());

@@ -253,7 +253,12 @@ namespace CustomerPortal.Tests
             Screen.Tap("Appointment");
             Screen.Tap("buttonLogin");
             Screen.Tap("Jan de Vries");
-            Start.Choose("Knippen heren", "Anna", DayOfWeek.Thursday, "10:30");
+            Screen.Tap("Knippen heren");
+            Screen.Tap("buttonContinue");
+            Screen.Tap("Anna");
+            Screen.Tap(Start.Day(DayOfWeek.Thursday));
+            Assert.Contains("- 10:00 (30 minutes labor). | You are unavailable on that time.", Start.Rows);
+            Screen.Tap("10:30");
             lock (SalonApi.Server.Data)
             {
                 var taken = (JsonObject)Booked.DeepClone();

@@ -13,7 +13,7 @@ namespace CustomerPortal.Tests
 
             Assert.StartsWith("Tabs: [Home] | Locations | Facebook | Instagram | Portfolio | Appointment", Screen.Show());
             Assert.Equal(Color.FromHex("#121212"), MainThread.Run(() => Application.Current.Resources["BackgroundColor"]));
-            Assert.False(App.Settings.DisableSms);
+            Assert.True(App.Settings.Prices);
             Screen.Tap("Appointment");
             Assert.Contains("(New client account)", Screen.Show());
 
