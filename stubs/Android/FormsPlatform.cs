@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Forms' Android platform (Forms.Init, FormsAppCompatActivity): a headless
 // platform on the phone stand-in's main thread, with no renderer drawing anything.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
