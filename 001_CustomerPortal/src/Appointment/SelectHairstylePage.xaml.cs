@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -47,7 +48,7 @@ namespace CustomerPortal.Appointment
             await NextPage();
         }
 
-        private async System.Threading.Tasks.Task NextPage()
+        private async Task NextPage()
         {
             var familyMembers = await SelectFamilyMemberPage.FamilyMembers();
 
