@@ -279,6 +279,24 @@ namespace CustomerPortal.Tests
             Assert.StartsWith("Tabs: [Home]", Screen.Show());
             Assert.DoesNotContain(Start.RequestsSince(count), r => r.Contains("CreateAppointment"));
             Assert.Equal(2, SalonApi.Server.Appointments.Count);
+
+            Start.NewPhone();
+            Start.WithResource("ReviewMode", true);
+            Screen.Tap("Appointment");
+            Screen.Tap("For men");
+            count = SalonApi.Server.Requests.Count;
+            Start.Choose("Knippen heren", "No preference", DayOfWeek.Thursday, "11:00");
+            Screen.Type("entryEmail", "eva@example.nl");
+            Screen.Type("entryFirstName", "Eva");
+            Screen.Type("entryLastName", "Visser");
+            Screen.Type("entryTelephone", "12121212");
+            Screen.Toggle("switchDisclaimerAndPrivacy");
+            Screen.Tap("buttonRegister");
+            Screen.Tap("buttonConfirmAppointment");
+            Start.Shown("ALERT Succeeded: The appointment is scheduled");
+            Assert.StartsWith("Tabs: [Home]", Screen.Show());
+            Assert.DoesNotContain(Start.RequestsSince(count), r => r.Contains("CreateAppointment"));
+            Assert.Empty(SalonApi.Server.Appointments);
         }
 
         static readonly char None = '\0';

@@ -56,9 +56,10 @@ namespace CustomerPortal.Appointment
             // when settings explicitly have SMS enabled. If App.Settings is null, DisableSms ==
             // false is false, so the section stays hidden.
             layoutVerification.IsVisible = _passby != null && !App.IsInReviewMode && App.Settings?.DisableSms == false;
-            // The confirm button stays hidden until entryConfirmation_TextChanged accepts a code.
-            // Only that handler shows it again.
-            if (_passby != null && App.Settings?.DisableSms == false)
+            // Where the code section is shown, the confirm button stays hidden until
+            // entryConfirmation_TextChanged accepts a code. Only that handler shows it again;
+            // review mode keeps it shown.
+            if (_passby != null && !App.IsInReviewMode && App.Settings?.DisableSms == false)
             {
                 SetTimerRetry();
                 buttonConfirmAppointment.IsVisible = false;
