@@ -31,6 +31,16 @@ namespace CustomerPortal.Tests
             Screen.Tap("Jan de Vries");
         }
 
+        static void ShortForm(string email, string firstName, string lastName, string telephone)
+        {
+            Screen.Type("entryEmail", email);
+            Screen.Type("entryFirstName", firstName);
+            Screen.Type("entryLastName", lastName);
+            Screen.Type("entryTelephone", telephone);
+            Screen.Toggle("switchDisclaimerAndPrivacy");
+            Screen.Tap("buttonRegister");
+        }
+
         [Fact]
         public void J12_TheChosenGenderAndHairLengthFilterTheTreatments()
         {
@@ -208,12 +218,7 @@ namespace CustomerPortal.Tests
             Assert.DoesNotContain("# Your address settings", form);
             Assert.Contains("(Check your appointment)", form);
 
-            Screen.Type("entryEmail", "kim@example.nl");
-            Screen.Type("entryFirstName", "Kim");
-            Screen.Type("entryLastName", "Jansen");
-            Screen.Type("entryTelephone", "87654321");
-            Screen.Toggle("switchDisclaimerAndPrivacy");
-            Screen.Tap("buttonRegister");
+            ShortForm("kim@example.nl", "Kim", "Jansen", "87654321");
             var code = Regex.Match(SalonApi.Server.Outbox.Single(), @"^06-87654321: .* (\d{6})$").Groups[1].Value;
             Assert.DoesNotContain("(Confirm your appointment)", Screen.Show());
             Assert.DoesNotContain("(Re-Send Code)", Screen.Show());
@@ -286,12 +291,7 @@ namespace CustomerPortal.Tests
             Screen.Tap("For men");
             count = SalonApi.Server.Requests.Count;
             Start.Choose("Knippen heren", "No preference", DayOfWeek.Thursday, "11:00");
-            Screen.Type("entryEmail", "eva@example.nl");
-            Screen.Type("entryFirstName", "Eva");
-            Screen.Type("entryLastName", "Visser");
-            Screen.Type("entryTelephone", "12121212");
-            Screen.Toggle("switchDisclaimerAndPrivacy");
-            Screen.Tap("buttonRegister");
+            ShortForm("eva@example.nl", "Eva", "Visser", "12121212");
             Screen.Tap("buttonConfirmAppointment");
             Start.Shown("ALERT Succeeded: The appointment is scheduled");
             Assert.StartsWith("Tabs: [Home]", Screen.Show());
