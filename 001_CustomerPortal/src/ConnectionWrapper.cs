@@ -112,9 +112,10 @@ namespace CustomerPortal
 				}
 				catch (TaskCanceledException exceptionCancelled)
 				{
-					// A timeout lands here after 40 seconds, so the user may get this alert and
-					// then the generic connection alert below.
+					// A timeout lands here after 40 seconds; this alert replaces the generic
+					// connection alert below.
 					response = null;
+					shownConnectionError = true;
 
 					if (page != null)
 						await page.DisplayAlert("Verbindingsfout", string.Format("Er is een verbindingsfout opgetreden. Waarschijnlijk is de internetverbinding niet snel genoeg." + Environment.NewLine + Environment.NewLine + "Details: {0}", exceptionCancelled.Message), "Ok");
@@ -194,6 +195,7 @@ namespace CustomerPortal
 				catch { }
 
 				LogService.LogError(new Exception(alert), logUrl + errorMessage);
+				return null;
 			}
 			//API unavailable
 			else if (response.StatusCode == System.Net.HttpStatusCode.ServiceUnavailable)
@@ -220,7 +222,7 @@ namespace CustomerPortal
 				return null;
 			}
 
-			// Reached for 2xx codes, unhandled statuses, and suppressed 204 or 400 responses.
+			// Reached for 2xx codes, unhandled statuses, and 204 or suppressed 400 responses.
 			string result = await response.Content.ReadAsStringAsync();
 
 			if (string.IsNullOrWhiteSpace(result))
@@ -242,6 +244,9 @@ namespace CustomerPortal
 		public async static Task<bool> PostData(Page page, string url, string content, bool fetchResult, SuppressError suppressError = SuppressError.None)
 		{
 			string response = await MakeRequest(page, url, true, content, suppressError, fetchResult);
+			// Without fetchResult a 200 answers "OK" and no Result is read.
+			if (!fetchResult && response == "OK")
+				return true;
 
 			Result result;
 			try

@@ -57,9 +57,8 @@ namespace CustomerPortal
                 {
                     _cardInformation = JsonConvert.DeserializeObject<CardInformation>(content);
 
-                    // Shown on any successful parse, even when the barcode is empty; the barcode
-                    // check applies only on later appearances.
-                    buttonCustomerCard.IsVisible = true;
+                    // Shown only for a card with a barcode, as on later appearances.
+                    buttonCustomerCard.IsVisible = !string.IsNullOrWhiteSpace(_cardInformation.Barcode);
                 }
                 catch (Exception exception)
                 {

@@ -31,6 +31,8 @@ namespace CustomerPortal
             // reports.
             SentryClient sentryClient = new SentryClient(sentryOptions);
             sentryClient.CaptureException(exception);
+            // The client and its background worker are released once the report is sent.
+            sentryClient.FlushAsync(sentryOptions.ShutdownTimeout).ContinueWith(_ => sentryClient.Dispose());
         }
     }
 }

@@ -26,12 +26,8 @@ namespace CustomerPortal
             // shortest input that gets a letter raised.
             if (value.Length < 3) return value;
 
-            // The hyphen is looked up again below, so only a dot, hyphen or space acts as a
-            // separator; the first one found wins in that order.
-            var idx = value.IndexOf('-');
-            if (idx == -1) idx = value.IndexOf('.');
-            if (idx == -1) idx = value.IndexOf('-');
-            if (idx == -1) idx = value.IndexOf(' ');
+            // A dot, hyphen or space acts as a separator; the earliest one in the value wins.
+            var idx = value.IndexOfAny(new[] { '.', '-', ' ' });
             if (idx == -1) return value;
             if (idx >= (value.Length + 1)) return value;
 
@@ -85,9 +81,9 @@ namespace CustomerPortal
                 // match; the length check keeps a name that is nothing but a prefix and a space.
                 if (lastName.ToLower().StartsWith(middleWithSpace) && (lastName.Length > middleWithSpace.Length))
                 {
-                    // Replace removes every occurrence, not just the leading one, and the
-                    // remainder is lowered before Name recases it.
-                    lastName = lastName.ToLower().Replace(middleWithSpace, "");
+                    // Only the leading prefix is removed, and the remainder is lowered before Name
+                    // recases it.
+                    lastName = lastName.Substring(middleWithSpace.Length).ToLower();
                     middleName = middle.ToLower();
 
                     break;
@@ -102,7 +98,7 @@ namespace CustomerPortal
 
                 if (lastName.ToLower().StartsWith(middleWithSpace) && (lastName.Length > middleWithSpace.Length))
                 {
-                    lastName = lastName.ToLower().Replace(middleWithSpace, "");
+                    lastName = lastName.Substring(middleWithSpace.Length).ToLower();
                     middleName = "van de";
 
                     break;

@@ -107,15 +107,14 @@ namespace CustomerPortal.Tests
             Screen.Type("entryFirstName", "Piet");
             Screen.Pick("pickerGender", "Mister");
             Screen.Tap("buttonRegister");
-            Start.Shown("ALERT Terms and conditions: You must agree");
-
-            Screen.Toggle("switchDisclaimerAndPrivacy");
-            Screen.Type("entryTelephone", "1234");
-            Screen.Tap("buttonRegister");
             Start.Shown("ALERT There are something wrong, see the red warning below");
             Assert.Contains("(Mobilephone) The {0} must contain at least {1} characters. 11", Screen.Show());
 
-            Screen.Type("entryTelephone", "5678");
+            Screen.Type("entryTelephone", "12345678");
+            Screen.Tap("buttonRegister");
+            Start.Shown("ALERT Terms and conditions: You must agree");
+
+            Screen.Toggle("switchDisclaimerAndPrivacy");
             Screen.Tap("I have read and understood the Privacy Policy");
             Assert.Contains("https://www.salon.example/privacy", Phone.Opened);
             Screen.Tap("buttonRegister");
@@ -144,11 +143,21 @@ namespace CustomerPortal.Tests
             Screen.Pick("pickerGender", "Mister");
             Screen.Type("entryTelephone", "12345678");
             Screen.Toggle("switchDisclaimerAndPrivacy");
+            var count = SalonApi.Server.Requests.Count;
             Screen.Tap("buttonRegister");
-            Start.Shown("see the red warning below.: Sorry, but we don’t know your zipcode");
+            var form = Screen.Show();
+            Assert.Contains("(Define your password, Confirm your password)", form);
+            Assert.Contains("(Zipcode) The {0} must contain at least {1} characters. 4", form);
+            Assert.DoesNotContain(Start.RequestsSince(count), r => r.EndsWith("/Create"));
 
+            Screen.Clear("entryPassword");
             Screen.Type("entryZipCode", "3572BA");
             Screen.Type("entryHouseNumber", "3");
+            Screen.Tap("buttonRegister");
+            Start.Shown("see the red warning below.: (Define your password)");
+
+            Screen.Type("entryPassword", "kees1");
+            Screen.Type("entryPasswordConfirm", "kees1");
             Screen.Tap("buttonRegister");
             Start.Shown("your zipcode is reversed for a customer allready known");
         }
@@ -161,6 +170,8 @@ namespace CustomerPortal.Tests
             Assert.Equal("van der", middle);
             Assert.Equal("Berg", Transform.LastName("v/d Berg", ref middle));
             Assert.Equal("van de", middle);
+            Assert.Equal("Wilde Boer", Transform.LastName("de wilde boer", ref middle));
+            Assert.Equal("de", middle);
             middle = "x";
             Assert.Equal("Jansen", Transform.LastName(" jansen ", ref middle));
             Assert.Equal("x", middle);

@@ -185,6 +185,28 @@ namespace CustomerPortal.Tests
 
             Screen.Tap(Start.Day(DayOfWeek.Wednesday));
             Assert.Contains("- 10:00 (30 minutes labor). | You are unavailable on that time.", Start.Rows);
+
+            var employees = SalonApi.Server.Data["Employees"];
+            var nextMonth = DateTime.Today.AddDays(1 - DateTime.Today.Day).AddMonths(1);
+            SalonApi.Server.Data["Employees"] = employees.DeepClone();
+            foreach (var employee in SalonApi.Server.Data["Employees"].AsArray())
+                employee["DateFurloughUntill"] = nextMonth.ToISO();
+            var thursday = nextMonth;
+            while (thursday.DayOfWeek != DayOfWeek.Thursday) thursday = thursday.AddDays(1);
+            try
+            {
+                Start.NewPhone();
+                AsJan();
+                Screen.Tap("Knippen heren");
+                Screen.Tap("buttonContinue");
+                Screen.Tap("No preference");
+                Assert.Contains(SalonApi.Server.Requests, r => r.Contains($"/FetchAvailabilitiesMonth?month={nextMonth.Month}&year={nextMonth.Year}&"));
+                Assert.Contains("- " + thursday.ToLongDateString(), Screen.Show());
+            }
+            finally
+            {
+                SalonApi.Server.Data["Employees"] = employees;
+            }
         }
 
         [Fact]
@@ -218,6 +240,13 @@ namespace CustomerPortal.Tests
             Assert.DoesNotContain("# Your address settings", form);
             Assert.Contains("(Check your appointment)", form);
 
+            Screen.Toggle("switchDisclaimerAndPrivacy");
+            Screen.Tap("buttonRegister");
+            Start.Shown("ALERT There are something wrong");
+            Assert.Contains("(Mobilephone) The {0} must contain at least {1} characters. 11", Screen.Show());
+            Assert.Empty(SalonApi.Server.Outbox);
+            Screen.Toggle("switchDisclaimerAndPrivacy");
+
             ShortForm("kim@example.nl", "Kim", "Jansen", "87654321");
             var code = Regex.Match(SalonApi.Server.Outbox.Single(), @"^06-87654321: .* (\d{6})$").Groups[1].Value;
             Assert.DoesNotContain("(Confirm your appointment)", Screen.Show());
@@ -237,6 +266,22 @@ namespace CustomerPortal.Tests
 
             Assert.Equal("Kim Jansen", (string)Booked["CustomerName"]);
             Assert.Equal("06-87654321", (string)Booked["Telephone"]);
+
+            SalonApi.Server.Available = false;
+            try
+            {
+                Start.NewPhone();
+            }
+            finally
+            {
+                SalonApi.Server.Available = true;
+            }
+            WithoutAccount("For men");
+            Start.Choose("Knippen heren", "No preference", DayOfWeek.Thursday, "14:00");
+            ShortForm("kim@example.nl", "Kim", "Jansen", "87654321");
+            Screen.Tap("buttonConfirmAppointment");
+            Assert.DoesNotContain("CRASH", Start.Alerts);
+            Assert.Equal("Kim Jansen", (string)Booked["CustomerName"]);
         }
 
         [Fact]

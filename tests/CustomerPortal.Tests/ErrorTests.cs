@@ -30,7 +30,7 @@ namespace CustomerPortal.Tests
             Assert.Null(Get("customer/[token]/Search?email=nobody@example.nl"));
             Assert.StartsWith("ALERT Geen gegevens:", LastAlert);
 
-            Assert.Equal("Unknown license.", Get("customer/wrong-token/FetchCountries"));
+            Assert.Null(Get("customer/wrong-token/FetchCountries"));
             Assert.Contains("er is momenteel geen toegang", LastAlert);
             Assert.Null(Get("customer/[token]/FetchNothing"));
             Assert.Contains("er is niets gevonden", LastAlert);
@@ -48,9 +48,10 @@ namespace CustomerPortal.Tests
                 SalonApi.Server.Available = true;
             }
 
-            bool Reset(string id) => MainThread.Run(() => ConnectionWrapper.PostData(Application.Current.MainPage, Service + "customer/[token]/ResetPassword", $"{{\"CustomerId\":\"{id}\"}}", true)).Result;
+            bool Reset(string id, bool fetchResult = true) => MainThread.Run(() => ConnectionWrapper.PostData(Application.Current.MainPage, Service + "customer/[token]/ResetPassword", $"{{\"CustomerId\":\"{id}\"}}", fetchResult)).Result;
             Assert.True(Reset(Start.Jan));
             Assert.False(Reset(Guid.NewGuid().ToString()));
+            Assert.True(Reset(Start.Jan, false));
         }
 
         [Fact]

@@ -67,6 +67,20 @@ namespace CustomerPortal.Tests
             Screen.Tap("Volgen");
             Assert.Equal("https://www.instagram.com/accounts/login/?next=%2Fsalon.example%2F&source=follow", Phone.Opened.Single());
 
+            var video = SalonApi.Server.Data["Instagram"]["data"][1].AsObject();
+            var caption = video["caption"];
+            video.Remove("caption");
+            try
+            {
+                Screen.Tap("Home");
+                Screen.Tap("Instagram");
+                Assert.Contains("[VideoPlayer https://www.salon.example/ig/2.mp4] | 88 vind-ik-leuks", Screen.Show());
+            }
+            finally
+            {
+                video["caption"] = caption;
+            }
+
             SalonApi.Server.Data["InstagramToken"] = "expired";
             try
             {

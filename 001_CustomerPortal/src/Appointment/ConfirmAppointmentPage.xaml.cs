@@ -87,26 +87,39 @@ namespace CustomerPortal.Appointment
         }
 
         /// <summary>
-        /// Timers elapse off the UI thread. Assigning BindingContext again makes the
-        /// IsSelected-bound retry label and button re-evaluate.
+        /// Timers elapse off the UI thread, so the change is made on it. Assigning BindingContext
+        /// again makes the IsSelected-bound retry label and button re-evaluate.
         /// </summary>
         private void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            _context.IsSelected = true;
-            BindingContext = _context;
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                _context.IsSelected = true;
+                BindingContext = _context;
+            });
         }
 
         private async void FetchAppointmentDetails()
         {
             //-- FORCE VALIDATION AND ALLOW ONLY NAVIGATION --//
+            // Only the first missing choice is asked for; nothing below runs without all three.
             if (_treatments == null || _treatments.Count <= 0)
+            {
                 await Navigation.PushAsync(new SelectTreatmentPage());
+                return;
+            }
 
             if (_employee == null)
+            {
                 await Navigation.PushAsync(new SelectEmployeePage(_treatments));
+                return;
+            }
 
             if (_availability == null)
+            {
                 await Navigation.PushAsync(new SelectAvailabilitiesDatePage(_treatments, _employee));
+                return;
+            }
             //-- FORCE VALIDATION AND ALLOW ONLY NAVIGATION --//
 
             //-- POPULATE --//

@@ -178,7 +178,7 @@ namespace CustomerPortal.Appointment
                 entryEmail.IsErrorVisible = false;
                 return true;
             }
-            string url = string.Format(_urlSearchCustomers, email);
+            string url = string.Format(_urlSearchCustomers, Uri.EscapeDataString(email));
             // An empty reply (no content) means no customer has this address. That error is
             // suppressed, not shown.
             string response = await ConnectionWrapper.GetData(this, url, ConnectionWrapper.SuppressError.NoContent);
@@ -260,7 +260,7 @@ namespace CustomerPortal.Appointment
             entryPasswordConfirm.ErrorText = Transform.ErrorCompare(label_password, label_password_confirm);
             // Mismatch is hidden while the password itself is in error, so only one password error
             // shows at a time.
-            entryPasswordConfirm.IsErrorVisible = (!entryPassword.IsErrorVisible) && (e.NewTextValue?.Length > 0) && (e.NewTextValue != entryPassword?.Text);
+            entryPasswordConfirm.IsErrorVisible = (!entryPassword.IsErrorVisible) && ((e.NewTextValue ?? "") != (entryPassword.Text ?? ""));
         }
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace CustomerPortal.Appointment
         private void entryPasswordConfirm_Unfocused(object sender, FocusEventArgs e)
         {
             entryPasswordConfirm.ErrorText = Transform.ErrorCompare(label_password, label_password_confirm);
-            entryPasswordConfirm.IsErrorVisible = (!entryPassword.IsErrorVisible) && (entryPasswordConfirm.Text?.Length > 0) && (entryPasswordConfirm?.Text != entryPassword?.Text);
+            entryPasswordConfirm.IsErrorVisible = (!entryPassword.IsErrorVisible) && ((entryPasswordConfirm.Text ?? "") != (entryPassword.Text ?? ""));
         }
 
         /// <summary>
@@ -344,7 +344,7 @@ namespace CustomerPortal.Appointment
         private void entryFirstName_Unfocused(object sender, FocusEventArgs e)
         {
             entryFirstName.ErrorText = Transform.ErrorMinLength(label_firstname, 2);
-            entryFirstName.IsErrorVisible = entryFirstName.Text?.Length < 2;
+            entryFirstName.IsErrorVisible = (entryFirstName.Text?.Length ?? 0) < 2;
         }
 
         /// <summary>
@@ -375,7 +375,7 @@ namespace CustomerPortal.Appointment
             if (corrected?.Length > (entryMiddleName.Text?.Length ?? 0)) entryMiddleName.Text = corrected;
 
             entryLastName.ErrorText = Transform.ErrorMinLength(label_lastname, 2);
-            entryLastName.IsErrorVisible = entryLastName.Text?.Length < 2;
+            entryLastName.IsErrorVisible = (entryLastName.Text?.Length ?? 0) < 2;
         }
 
         /// <summary>
@@ -411,7 +411,7 @@ namespace CustomerPortal.Appointment
         private void entryZipCode_Unfocused(object sender, FocusEventArgs e)
         {
             entryZipCode.ErrorText = Transform.ErrorMinLength(label_zipcode, 4);
-            entryZipCode.IsErrorVisible = entryZipCode.Text?.Length < 4;
+            entryZipCode.IsErrorVisible = (entryZipCode.Text?.Length ?? 0) < 4;
         }
 
         /// <summary>
@@ -446,7 +446,7 @@ namespace CustomerPortal.Appointment
         private void entryHouseNumber_Unfocused(object sender, FocusEventArgs e)
         {
             labelErrorEntryHouseNumber.Text = Transform.ErrorEmpty(label_housenumber);
-            bool isErrorVisible = entryHouseNumber.Text?.Length < 1;
+            bool isErrorVisible = (entryHouseNumber.Text?.Length ?? 0) < 1;
             if (labelErrorEntryHouseNumber.IsVisible == isErrorVisible)
             {
                 return;
@@ -533,7 +533,7 @@ namespace CustomerPortal.Appointment
         private void entryTelephone_Unfocused(object sender, FocusEventArgs e)
         {
             labelErrorTelephone.Text = Transform.ErrorMinLength(label_mobilephone, 11);
-            bool isErrorVisible = (entryTelephone.Text?.Length < 11);
+            bool isErrorVisible = ((entryTelephone.Text?.Length ?? 0) < 11);
             if (labelErrorTelephone.IsVisible == isErrorVisible)
             {
                 return;
@@ -562,10 +562,10 @@ namespace CustomerPortal.Appointment
             // If so it fills in the address and the city.
             try
             {
-                // Lookups are not cancelled. Replies to earlier keystrokes can arrive later and
-                // overwrite the fields.
+                // Lookups are not cancelled. A reply for a zip code or house number that has
+                // changed since is dropped, so it can't overwrite the fields.
                 string response = await ConnectionWrapper.GetData(this, url);
-                if (response == null)
+                if (response == null || url != string.Format(_urlZipCode, entryZipCode.Text, entryHouseNumber.Text))
                 {
                     return;
                 }
@@ -618,8 +618,18 @@ namespace CustomerPortal.Appointment
         /// </summary>
         private async void buttonRegister_Clicked(object sender, EventArgs e)
         {
-            // Relies on errors already being shown. Fields never focused have no error and pass
-            // here.
+            // Fields that were never focused are checked here as if the user had left them.
+            entryFirstName_Unfocused(sender, null);
+            entryLastName_Unfocused(sender, null);
+            entryTelephone_Unfocused(sender, null);
+            if (_context.IsFullRegister)
+            {
+                entryPasswordConfirm_Unfocused(sender, null);
+                entryZipCode_Unfocused(sender, null);
+                entryHouseNumber_Unfocused(sender, null);
+            }
+            else
+                await ValidateEmailAddress(true);
             if (!ValidateInputs()) return;
 
             // Simple registration request, we already have the availability but still need to register the user.
@@ -635,7 +645,7 @@ namespace CustomerPortal.Appointment
                 passby.TelephoneMobile = entryTelephone.Text;
                 passby.IndicatorGender = SelectHairstylePage.IndicatorGender;
                 // If the Hairlength is disabled in the portal, this value is empty and should not be updated.
-                passby.IndicatorHairlength = App.Settings.DisableHairLength ? new char?() : SelectHairstylePage.IndicatorHairlength;
+                passby.IndicatorHairlength = App.Settings?.DisableHairLength == true ? new char?() : SelectHairstylePage.IndicatorHairlength;
 
                 string validationGuid = null;
                 // A null Settings or DisableSms true skips the code request, and validationGuid

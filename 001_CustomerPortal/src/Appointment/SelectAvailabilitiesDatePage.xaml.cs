@@ -134,13 +134,13 @@ namespace CustomerPortal.Appointment
                 }
             }
 
-            // The second request starts one month after the last returned slot, or two months
-            // ahead if the first request gave nothing. This assumes the service returns slots in
-            // date order. For example, if the last slot is on 20 March, the second request asks
-            // for April.
+            // The second request starts one month after the last returned slot, or next month if
+            // the first request gave nothing. This assumes the service returns slots in date
+            // order. For example, if the last slot is on 20 March, the second request asks for
+            // April.
             DateTime lastAvailabilityDate = availabilities != null && availabilities.Count > 0 ?
                 availabilities[availabilities.Count - 1].DateTime.ToDateTimeFromISO().AddMonths(1) :
-                DateTime.Today.AddMonths(2);
+                DateTime.Today.AddMonths(1);
             url = $"{_url}?month={lastAvailabilityDate.Month}&year={lastAvailabilityDate.Year}&{_treatments.QueryString()}";
 
             if (_employee != null && !Guid.Empty.Equals(_employee.Id))

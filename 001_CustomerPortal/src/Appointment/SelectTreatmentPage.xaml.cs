@@ -399,7 +399,11 @@ namespace CustomerPortal.Appointment
         {
             var treatments = new List<Treatment>();
             // Regroups from the cache, since the displayed list no longer holds the Advice group.
+            // Regrouping clears IsSelected on the cached treatments, so the list's choices are
+            // put back.
+            var selected = TreatmentsSelected;
             var treatmentGroups = await FetchTreatmentGroups();
+            selected.ForEach(t => t.IsSelected = true);
 
             if (treatmentGroups == null) return;
 

@@ -13,13 +13,21 @@ namespace CustomerPortal.Components
         #region Variables/Properties
 
         /// <summary>
-        /// Replacing the picker only swaps the field; the new one has no SelectedIndexChanged
-        /// handler and is not placed in the layout.
+        /// A new picker takes the old one's place in the layout and its SelectedIndexChanged handler.
         /// </summary>
         public BorderlessPicker Picker
         {
             get { return borderlessPicker; }
-            set { borderlessPicker = value; }
+            set
+            {
+                var children = ((Layout<View>)View).Children;
+                int index = children.IndexOf(borderlessPicker);
+                borderlessPicker.SelectedIndexChanged -= borderlessPicker_SelectedIndexChanged;
+                children.RemoveAt(index);
+                children.Insert(index, value);
+                value.SelectedIndexChanged += borderlessPicker_SelectedIndexChanged;
+                borderlessPicker = value;
+            }
         }
 
 

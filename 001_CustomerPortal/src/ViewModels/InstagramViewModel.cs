@@ -37,11 +37,12 @@ namespace CustomerPortal.ViewModels
         {
             var instagramToken = (string)Application.Current.Resources["instagramToken"];
 
-            var httpClient = new HttpClient();
             string url = _url.Replace("{instagramToken}", instagramToken).Replace("{instagramUserId}", "YOUR_INSTAGRAM_USER_ID");
             // The request and deserialization sit outside the try, so network or JSON errors
             // propagate to the caller.
-            string json = await httpClient.GetStringAsync(url);
+            string json;
+            using (var httpClient = new HttpClient())
+                json = await httpClient.GetStringAsync(url);
             RootObject root = JsonConvert.DeserializeObject<RootObject>(json);
             try
             {
@@ -60,8 +61,8 @@ namespace CustomerPortal.ViewModels
                         VideoStandardResolutionUrl = item.videos?.standard_resolution.url,
                         VideoStandardResolutionAspect = item.videos != null ? (double)item.videos.standard_resolution.width / item.videos.standard_resolution.height : 1,
                         ThumbnailUrl = item.images.thumbnail.url,
-                        Text = item.caption.text,
-                        CreatedTime = item.caption.created_time,
+                        Text = item.caption?.text,
+                        CreatedTime = item.caption?.created_time,
                         LikesCount = item.likes.count,
                         CommentsCount = item.comments.count,
                     };
