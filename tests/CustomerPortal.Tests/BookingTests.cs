@@ -195,10 +195,7 @@ namespace CustomerPortal.Tests
             while (thursday.DayOfWeek != DayOfWeek.Thursday) thursday = thursday.AddDays(1);
             try
             {
-                Start.NewPhone();
-                AsJan();
-                Screen.Tap("Knippen heren");
-                Screen.Tap("buttonContinue");
+                Stylists();
                 Screen.Tap("No preference");
                 Assert.Contains(SalonApi.Server.Requests, r => r.Contains($"/FetchAvailabilitiesMonth?month={nextMonth.Month}&year={nextMonth.Year}&"));
                 Assert.Contains("- " + thursday.ToLongDateString(), Screen.Show());
