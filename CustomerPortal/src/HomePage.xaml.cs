@@ -48,7 +48,7 @@ namespace CustomerPortal
                 return;
             }
 
-            var url = $"https://api.portal.example/customer/[token]/FetchCardInformation?idCustomer={App.Customer.Id}";
+            var url = $"{_url}?idCustomer={App.Customer.Id}";
             // A null result stores an empty object, so later appearances don't request again.
             var content = await ConnectionWrapper.GetData(this, url, ConnectionWrapper.SuppressError.NoContent);
             if (content != null)

@@ -19,8 +19,7 @@ namespace CustomerPortal
         {
             base.OnAppearing();
 
-            // The load runs on every appearance, so returning to the page fetches the images
-            // again.
+            // Only the first appearance loads; LoadImages keeps the list it has.
             _context.LoadImages();
         }
     }

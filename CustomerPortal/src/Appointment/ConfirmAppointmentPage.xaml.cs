@@ -124,7 +124,7 @@ namespace CustomerPortal.Appointment
 
             //-- POPULATE --//
             if (_employee.Id == _availability.IdEmployee)
-                circleImageEmployee.Source = (ImageSource)_employee.PictureUrl;
+                circleImageEmployee.Source = _employee.PictureUrl;
             else
                 circleImageEmployee.Source = "no_preference";
             

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace CustomerPortal.Components
 {
     /// <summary>
-    /// Marker type, presumably for a platform renderer; adds no behavior here.
+    /// Marker type for a platform renderer; adds no behavior.
     /// </summary>
     public class BorderlessDatePicker : DatePicker
     {

@@ -15,7 +15,7 @@ namespace CustomerPortal.Components
         private bool _isErrorVisible = true;
 
         /// <summary>
-        /// Set to 20 here; the shown code never reads or updates it.
+        /// Starts at 20; nothing reads or updates it.
         /// </summary>
         public int DynamicHeight { get; set; } = 20;
 

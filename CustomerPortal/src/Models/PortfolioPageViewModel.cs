@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
-using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -61,12 +60,11 @@ namespace CustomerPortal.Models
         public static async Task<string[]> GetFiles(string url)
         {
             List<string> files = new List<string>(500);
-            var request = (HttpWebRequest)WebRequest.Create(url);
             string response;
 
             using (HttpClient client = new HttpClient())
             {
-                // Make sound the server is online.
+                // Make sure the server is online.
                 client.Timeout = new TimeSpan(0, 0, 5);
                 // The 5-second timeout keeps a dead server from blocking the page.
                 try { response = await client.GetStringAsync(url); }

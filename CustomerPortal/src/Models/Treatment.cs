@@ -2,7 +2,6 @@ using CustomerPortal.Resources;
 using System.Collections.Generic;
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 
@@ -26,7 +25,6 @@ namespace CustomerPortal.Models
         public List<TranslationItem> RemarkTranslations { get; set; } = null;
         public string Category { get; set; }
         public char IndicatorGender { get; set; }
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public char? IndicatorHairlength { get; set; } = null;
         public int Sequence { get; set; }
         /// <summary>

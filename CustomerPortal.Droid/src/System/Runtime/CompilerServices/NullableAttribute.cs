@@ -17,19 +17,19 @@ namespace System.Runtime.CompilerServices
         public readonly byte[]? NullableFlags;
 
         /// <summary>Initializes the attribute with a single non-nullability value.</summary>
-        public NullableAttribute(byte e)
+        public NullableAttribute(byte value)
         {
             // The single byte is wrapped in a one-element array, so both constructors leave
             // NullableFlags holding an array.
-            NullableFlags = new byte[1] { e };
+            NullableFlags = new byte[1] { value };
         }
 
         /// <summary>Initializes the attribute with the specified non-nullability values.</summary>
-        public NullableAttribute(byte[]? e)
+        public NullableAttribute(byte[]? value)
         {
             // The array is stored as passed, not copied, and a null argument leaves NullableFlags
             // null.
-            NullableFlags = e;
+            NullableFlags = value;
         }
     }
 
@@ -46,11 +46,11 @@ namespace System.Runtime.CompilerServices
         public readonly byte Flag;
 
         /// <summary>Initializes the attribute with the specified non-nullability value.</summary>
-        public NullableContextAttribute(byte e)
+        public NullableContextAttribute(byte value)
         {
             // One byte covers the whole type or method, so this attribute needs no per-position
             // array.
-            Flag = e;
+            Flag = value;
         }
     }
 }
