@@ -104,7 +104,7 @@ namespace CustomerPortal.Tests
             Assert.Contains("[City: Utrecht]", form);
 
             Screen.Type("entryPassword", "de");
-            Screen.Type("entryFirstName", "Piet");
+            Screen.Type("entryFirstName", "Badr");
             Screen.Pick("pickerGender", "Mister");
             Screen.Tap("buttonRegister");
             Start.Shown("ALERT There are something wrong, see the red warning below");
@@ -127,7 +127,7 @@ namespace CustomerPortal.Tests
 
             Start.NewPhone();
             Start.SignIn("piet@example.nl", "abcde");
-            Assert.Equal("Piet", App.Customer.FirstName);
+            Assert.Equal("Badr", App.Customer.FirstName);
         }
 
         [Fact]

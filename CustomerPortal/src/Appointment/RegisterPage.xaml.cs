@@ -721,9 +721,13 @@ namespace CustomerPortal.Appointment
             {
                 return;
             }
+            // A created customer comes back with its Id, and its fields may hold any of the words
+            // below, so only another answer is read for errors.
+            Customer created = null;
+            try { created = JsonConvert.DeserializeObject<Customer>(result); } catch { }
             // Errors are detected by substrings in the lower-cased body. The first matching rule
             // wins, so reordering these checks changes which message is shown.
-            string check = result.ToLower();
+            string check = created != null && created.Id != Guid.Empty ? "" : result.ToLower();
             if (check.Contains("required") && check.Contains("firstname"))  // Something isn't filled that is needed.
             {
                 await DisplayAlert(@error_header, Transform.ErrorInvalid(label_firstname, null), label_ok);
